@@ -79,6 +79,7 @@ namespace BelneVel.Host
 			PlugIn.Dock = DockStyle.Fill;
 			editor.Dock = DockStyle.Right;
 			editor.Visible = false;
+			Window.Width = 700;
 			Window.Controls.Add(PlugIn);
 			Window.Controls.Add(editor);
 			PlugIn.TextChanged += (sender, e) => Window.Text = PlugIn.Text;
