@@ -36,7 +36,6 @@ namespace BelneVel.Host
 		readonly PlugInData editorData;
 		public readonly PlugInBase PlugIn;
 		public readonly Form Window = new Form();
-		bool displayed;
 
 		public static int Main(string[] args)
 		{
@@ -134,7 +133,6 @@ namespace BelneVel.Host
 
 		void Display(bool show)
 		{
-			displayed = show;
 			Window.Visible = show;
 			PlugIn.Visible = show;
 			PlugIn.SetPlugInVisible(show);
@@ -143,12 +141,12 @@ namespace BelneVel.Host
 		void OnShowRequest(object sender, EventArgs e)
 		{
 			if (PlugIn.Displayable) Display(true);
-			Print("show request: " + (displayed ? "displayed" : "not displayed"));
+			Print("show request: " + (Window.Visible ? "displayed" : "not displayed"));
 		}
 
 		void OnDisplayModeChanged(object sender, EventArgs e)
 		{
-			if (PlugIn.Display.DisplayMode != DispMode.InitialOff || !displayed) return;
+			if (PlugIn.Display.DisplayMode != DispMode.InitialOff || !Window.Visible) return;
 			Display(false);
 			Print("display mode InitialOff: hidden");
 		}
@@ -156,7 +154,7 @@ namespace BelneVel.Host
 		void Dump(Control plugIn)
 		{
 			Print("caption: " + Window.Text);
-			Print("displayed: " + displayed);
+			Print("displayed: " + Window.Visible);
 			foreach (Control control in plugIn.Controls)
 			{
 				ListView list = control as ListView;
