@@ -14,6 +14,7 @@ namespace BelneVel.Tests
 		public DiskFormatterTests()
 		{
 			Environment.SetEnvironmentVariable("FMIFS_ROOT", session.Folder);
+			Control.CheckForIllegalCrossThreadCalls = true;
 			session.Start("DiskFormatter");
 		}
 
@@ -31,6 +32,7 @@ namespace BelneVel.Tests
 			while (!printed.Contains("command DiskFormater 20: enabled") && clock.ElapsedMilliseconds < 10000)
 			{
 				Thread.Sleep(20);
+				Application.DoEvents();   // the plug-in sets its progress bar on this, the window's thread
 				printed += session.Printed();
 			}
 			return printed;

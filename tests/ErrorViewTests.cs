@@ -59,6 +59,8 @@ namespace BelneVel.Tests
 		{
 			Assert.Contains("help: CrossMeld M_2057", session.Do("show " + errors, "help"));
 			Assert.Contains("help: CrossMeld M_2100", session.Do("param - 0", "help"));
+			// An empty list has no row selected: help asks for nothing and the step key does nothing.
+			Assert.DoesNotContain("help:", session.Do("show " + session.File("other.err", ""), "help", "param - 0"));
 		}
 
 		[Fact]

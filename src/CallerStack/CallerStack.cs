@@ -228,6 +228,7 @@ namespace BelneVel.FileServices.CallerStack
 
     protected override void OnBackColorChanged(EventArgs e)
     {
+      base.OnBackColorChanged(e);
       descriptionLabel.BackColor = this.BackColor;
       horizontalSplitter.BackColor = System.Drawing.SystemColors.Control;
     }

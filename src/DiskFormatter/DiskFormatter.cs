@@ -168,11 +168,22 @@ namespace BelneVel.FileServices.DiskFormatter
 
     void OnDone(object sender, FmifsCallbackArgs args)
     {
+      // The format is over, so its handlers leave the shared wrapper that Format added them to.
+      FmifsWrapper fmifs = FmifsWrapper.Instance();
+      fmifs.Done -= new FmifsCallback(OnDone);
+      fmifs.Output -= new FmifsCallback(OnOutput);
+      fmifs.Progress -= new FmifsCallback(OnProgress);
       EnableModulProcEventArgs ea = new EnableModulProcEventArgs(this.Name, (short)MP.Format, true);
       this.krcModel.Commands.EnableModulProc(this, ea);
     }
     void OnProgress(object sender, FmifsCallbackArgs args)
     {
+      // Progress comes on the format's thread-pool thread; the bar is set on the thread that owns it.
+      if (progressBar.InvokeRequired)
+      {
+        progressBar.Invoke(new FmifsCallback(OnProgress), new object[] { sender, args });
+        return;
+      }
       // The percent is truncated to int for the progress bar, whose default range is 0 to 100.
       progressBar.Value = (int)((FmifsPercentArgs)args).percent;
     }

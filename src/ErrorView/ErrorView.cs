@@ -159,20 +159,23 @@ namespace BelneVel.FileServices.ErrorView {
 		#region Event-Handler
 		protected override void OnBackColorChanged(EventArgs e)
 		{
+			base.OnBackColorChanged(e);
 			this.descriptionLabel.BackColor = this.BackColor;
 			this.splitter.BackColor = SystemColors.Control;
 		}
 
 		protected override void OnShowHelp()
 		{
-			// Assumes one row is selected; with no selection SelectedItems[0] throws.
+			// With no row selected there is no error to ask for.
+			if (errorListView.SelectedItems.Count == 0) return;
 			string parameter = "M_" + ((ErrorListItem) errorListView.SelectedItems[0]).ErrorNumber;
 			RaiseHelp("CrossMeld", parameter);
 		}
 
 		void OnIncParam(object sender, IncrementEventArgs ea)
 		{
-			// Throws if nothing is selected.
+			// With no row selected, which an empty list always has, there is nothing to step from.
+			if (errorListView.SelectedIndices.Count == 0) return;
 			int index = errorListView.SelectedIndices[0];
 
 			// Plus moves up the list and minus moves down. Each press moves Step + 1 rows, so Step
