@@ -101,7 +101,7 @@ namespace BelneVel.FileServices.CallerStack
       // 
       this.horizontalSplitter.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.horizontalSplitter.Location = new System.Drawing.Point(0, 267);
-      this.horizontalSplitter.Name = "this.horizontalSplitter";
+      this.horizontalSplitter.Name = "horizontalSplitter";
       this.horizontalSplitter.Size = new System.Drawing.Size(224, 5);
       this.horizontalSplitter.TabIndex = 4;
       this.horizontalSplitter.TabStop = false;
@@ -122,7 +122,7 @@ namespace BelneVel.FileServices.CallerStack
       this.stackList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
       this.stackList.Location = new System.Drawing.Point(0, 16);
       this.stackList.MultiSelect = false;
-      this.stackList.Name = "this.stackList";
+      this.stackList.Name = "stackList";
       this.stackList.Size = new System.Drawing.Size(224, 251);
       this.stackList.TabIndex = 3;
       this.stackList.View = System.Windows.Forms.View.Details;
@@ -153,8 +153,8 @@ namespace BelneVel.FileServices.CallerStack
 
       if(this.config.ShowDescription == false)
       {
-        base.Controls.Remove((Control)this.horizontalSplitter);
-        base.Controls.Remove((Control)this.descriptionLabel);
+        base.Controls.Remove(this.horizontalSplitter);
+        base.Controls.Remove(this.descriptionLabel);
       }
       else
       {
@@ -290,8 +290,7 @@ namespace BelneVel.FileServices.CallerStack
             EditModes.IsUserWindow, (short)(((StackItem)(stackList.SelectedItems[0])).InstrPtrNumber), 0,
             OpenModes.Default);
 
-      Control control = null;
-      control = editor as Control;
+      Control control = editor as Control;
       if (control != null)
       {
         control.Select();
@@ -394,15 +393,15 @@ namespace BelneVel.FileServices.CallerStack
     {
       get 
       {
-        PlugInData playInData = plugInLoader.GetCurrentPlugIn(PlugInRole.PrimaryEditor);
+        PlugInData plugInData = plugInLoader.GetCurrentPlugIn(PlugInRole.PrimaryEditor);
         // The editor is shown first when it has no display yet, so it exists before it is cast and
         // used.
-        if(playInData.PlugInDisplay == null) 
+        if(plugInData.PlugInDisplay == null) 
         {
-          plugInLoader.ShowPlugIn(playInData);
+          plugInLoader.ShowPlugIn(plugInData);
         }
 
-        return (IXEditor)playInData.PlugIn;
+        return (IXEditor)plugInData.PlugIn;
       }
     }
 

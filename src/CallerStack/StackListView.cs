@@ -143,11 +143,11 @@ namespace BelneVel.FileServices.CallerStack
   }                                             
 
   /// <summary>
-	/// Summary description for ErrorListView.
+	/// Summary description for StackListView.
 	/// </summary>
 	public class StackListView : ListView
 	{
-    private LANDALIAColumnHeader headerInterupt;
+    private LANDALIAColumnHeader headerInterrupt;
     private LANDALIAColumnHeader headerCaller;
     private LANDALIAColumnHeader headerSNumber;
     private LANDALIAColumnHeader headerSourceLine;
@@ -155,17 +155,17 @@ namespace BelneVel.FileServices.CallerStack
 
     public StackListView()
     {
-      this.headerInterupt= new LANDALIAColumnHeader("SDInterrupt");
+      this.headerInterrupt= new LANDALIAColumnHeader("SDInterrupt");
       this.headerCaller = new LANDALIAColumnHeader("SDFrom");
       this.headerSNumber = new LANDALIAColumnHeader("SDSNr");
       this.headerSourceLine = new LANDALIAColumnHeader("SDSourceline");
 
-      this.headerInterupt.Width = 60;
+      this.headerInterrupt.Width = 60;
       this.headerCaller.Width = 80;
       this.headerSNumber.Width = 30;
       this.headerSourceLine.Width = 60;
 
-      Columns.AddRange(new LANDALIAColumnHeader[] { this.headerInterupt, this.headerCaller, this.headerSNumber, this.headerSourceLine });
+      Columns.AddRange(new LANDALIAColumnHeader[] { this.headerInterrupt, this.headerCaller, this.headerSNumber, this.headerSourceLine });
     }
 
     public void LanguageChanged()
