@@ -19,7 +19,7 @@ namespace BelneVel.FileServices.DiskFormatter
 		private System.Windows.Forms.ComboBox comboBoxVolume;
 		private System.Windows.Forms.Label labelName;
 		private System.Windows.Forms.TextBox textBoxName;
-		private System.Windows.Forms.CheckBox checkBox1;
+		private System.Windows.Forms.CheckBox checkBoxQuick;
 		private System.Windows.Forms.ProgressBar progressBar;
 		/// <summary>
 		/// Required designer variable.
@@ -71,7 +71,7 @@ namespace BelneVel.FileServices.DiskFormatter
 			this.comboBoxVolume = new System.Windows.Forms.ComboBox();
 			this.labelName = new System.Windows.Forms.Label();
 			this.textBoxName = new System.Windows.Forms.TextBox();
-			this.checkBox1 = new System.Windows.Forms.CheckBox();
+			this.checkBoxQuick = new System.Windows.Forms.CheckBox();
 			this.progressBar = new System.Windows.Forms.ProgressBar();
 			this.SuspendLayout();
 			// 
@@ -115,12 +115,12 @@ namespace BelneVel.FileServices.DiskFormatter
 			this.textBoxName.TabIndex = 4;
 			this.textBoxName.Text = "";
 			// 
-			// checkBox1
+			// checkBoxQuick
 			// 
-			this.checkBox1.Location = new System.Drawing.Point(8, 136);
-			this.checkBox1.Name = "checkBox1";
-			this.checkBox1.TabIndex = 5;
-			this.checkBox1.Text = "Quick";
+			this.checkBoxQuick.Location = new System.Drawing.Point(8, 136);
+			this.checkBoxQuick.Name = "checkBoxQuick";
+			this.checkBoxQuick.TabIndex = 5;
+			this.checkBoxQuick.Text = "Quick";
 			// 
 			// progressBar
 			// 
@@ -135,7 +135,7 @@ namespace BelneVel.FileServices.DiskFormatter
 			// DiskFormater
 			// 
 			this.Controls.Add(this.progressBar);
-			this.Controls.Add(this.checkBox1);
+			this.Controls.Add(this.checkBoxQuick);
 			this.Controls.Add(this.textBoxName);
 			this.Controls.Add(this.labelName);
 			this.Controls.Add(this.comboBoxVolume);
@@ -162,7 +162,7 @@ namespace BelneVel.FileServices.DiskFormatter
       string volume = this.comboBoxVolume.Text;
       // BeginInvoke runs FormatEx on a thread-pool thread, so Format returns at once. The label
       // and quick option come from the text box and check box.
-      IAsyncResult r = formatExDelegate.BeginInvoke(volume, Media.Floppy, "FAT", this.textBoxName.Text, checkBox1.Checked, 0, null, null);          
+      formatExDelegate.BeginInvoke(volume, Media.Floppy, "FAT", this.textBoxName.Text, checkBoxQuick.Checked, 0, null, null);          
     }
     private delegate void FormatExDelegate(string driveRoot, Media MediaFlag, string Format, string Label, bool QuickFormat, uint ClusterSize);
 
