@@ -264,7 +264,7 @@ namespace BelneVel.FileServices.ErrorView {
 				ChangeDescriptionLabel();
 			else
 			{
-				MessageData message = krcModel.Messages.CreateMessage(MessageData.MessageTypes.Error, "ErrView", 1, "SystemDisplay", ErrViewErrors.NoErrorsToView.ToString());
+				MessageData message = krcModel.Messages.CreateMessage(MessageData.MessageTypes.Error, "ErrView", (int) ErrViewErrors.NoErrorsToView, "SystemDisplay", ErrViewErrors.NoErrorsToView.ToString());
 				krcModel.Messages.Add (message);
 
 				RaiseCloseRequest();
